@@ -14,8 +14,7 @@ namespace Calendr
 
         public ScheduledAgent()
         {
-            // Only the first instance registers the handler and creates the updater, so any later
-            // instance keeps _updater null and OnInvoke would throw.
+            // Only the first instance registers the handler; every instance creates its updater.
             if (!_classInitialized)
             {
                 _classInitialized = true;
@@ -23,8 +22,8 @@ namespace Calendr
                 {
                     Application.Current.UnhandledException += new EventHandler<ApplicationUnhandledExceptionEventArgs>(ScheduledAgent_UnhandledException);
                 });
-                _updater = new TileUpdater();
             }
+            _updater = new TileUpdater();
         }
 
         /// Code to execute on Unhandled Exceptions
