@@ -60,7 +60,7 @@ namespace System.Windows
         {
             var ns = element.Name.NamespaceName;
             var name = (ns.StartsWith("clr-namespace:") ? ns.Substring(14).Split(';')[0] : "System.Windows.Controls") + "." + element.Name.LocalName;
-            var type = typeof(Xaml).Assembly.GetType(name) ?? component.GetType().Assembly.GetType(name);
+            var type = typeof(Xaml).Assembly.GetType(name);
             if (type == null)
                 return null;
             var item = Activator.CreateInstance(type);
