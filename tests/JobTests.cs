@@ -26,6 +26,7 @@ namespace Calendr.Tests
             ShellTile.ActiveTiles.Clear();
             Appointments.Calendar.Clear();
             ScheduledActionService.Remove("Calendr");
+            ScheduledActionService.BackgroundTasksAllowed = true;
             IsolatedStorageSettings.ApplicationSettings.Remove("fontSize");
             IsolatedStorageSettings.ApplicationSettings.Save();
         }
@@ -81,6 +82,11 @@ namespace Calendr.Tests
             Assert.Equal(new[] { "/MainPage.xaml?id=1", "/MainPage.xaml?id=2" }, ShellTile.ActiveTiles.Select(t => t.NavigationUri.ToString()));
             Assert.Equal("Tilendar tile 2", ShellTile.ActiveTiles[1].Data.Title);
             Assert.Empty(_shown.ToString());
+
+            // The user unpins tile 1: the next tile takes a number that no pinned tile has.
+            ShellTile.ActiveTiles.RemoveAt(0);
+            Start().ApplicationBar.Buttons[0].Tap();
+            Assert.Equal(("Tilendar tile 3", "/MainPage.xaml?id=3"), (ShellTile.ActiveTiles[1].Data.Title, ShellTile.ActiveTiles[1].NavigationUri.ToString()));
         }
 
         [Fact]
@@ -107,6 +113,11 @@ namespace Calendr.Tests
             Start();
 
             Assert.Equal("Calendr", Assert.Single(ScheduledActionService.GetActions<PeriodicTask>()).Name);
+
+            // With background tasks turned off for the app, the page still starts.
+            ScheduledActionService.BackgroundTasksAllowed = false;
+            Start();
+            Assert.Empty(ScheduledActionService.GetActions<PeriodicTask>());
         }
 
         [Fact]

@@ -38,8 +38,16 @@ namespace Calendr.Ui
                                    };
 
             // This runs each time the page is built, so the existing task of the same name is
-            // removed first to keep the scheduler from holding it twice.
-            ScheduledActionService.Add(periodicTask);
+            // removed first to keep the scheduler from holding it twice. Add throws when the user
+            // has turned background tasks off for the app or the phone runs as many as it allows;
+            // the page then starts without the task.
+            try
+            {
+                ScheduledActionService.Add(periodicTask);
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         /// <summary>
@@ -54,9 +62,9 @@ namespace Calendr.Ui
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            // This counts every pinned tile of the app, the primary one included, so zero means
-            // nothing is pinned at all.
-            int numberOfTiles = ShellTile.ActiveTiles.Count();
+            // ActiveTiles always holds the primary tile, whose uri is "/", so only secondary tiles
+            // are counted; zero means none is pinned.
+            int numberOfTiles = ShellTile.ActiveTiles.Where(t => t.NavigationUri.ToString() != "/").Count();
             if (numberOfTiles == 0)
             {
                 MessageBox.Show("This seems to be the first time you are running " + ApplicationTitle.Text + ". Please add tiles below.");
@@ -156,8 +164,13 @@ namespace Calendr.Ui
         private void OnAdd(object sender, EventArgs e)
         {
             // The primary tile's uri is "/", so only secondary tiles are counted; with two of them
-            // pinned the new tile gets id and title number 3.
+            // pinned the new tile gets id and title number 3, or the next number after it that no
+            // pinned tile has, since an earlier tile may have been unpinned.
             int numberOfTiles = ShellTile.ActiveTiles.Where(t => t.NavigationUri.ToString() != "/").Count();
+            while (ShellTile.ActiveTiles.Any(t => t.NavigationUri.ToString() == "/MainPage.xaml?id=" + (numberOfTiles + 1)))
+            {
+                numberOfTiles++;
+            }
 
             var data = new StandardTileData
                            {

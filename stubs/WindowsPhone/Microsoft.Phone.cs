@@ -152,7 +152,15 @@ namespace Microsoft.Phone.Scheduler
         private static readonly Dictionary<string, ScheduledAction> Actions = new Dictionary<string, ScheduledAction>();
 
         public static ScheduledAction Find(string name) => Actions.TryGetValue(name, out var action) ? action : null;
-        public static void Add(ScheduledAction action) => Actions.Add(action.Name, action);
+        // The user's setting: while background tasks are off for the app, Add refuses its tasks.
+        public static bool BackgroundTasksAllowed { get; set; } = true;
+
+        public static void Add(ScheduledAction action)
+        {
+            if (!BackgroundTasksAllowed)
+                throw new InvalidOperationException("Background tasks are turned off for this app.");
+            Actions.Add(action.Name, action);
+        }
         public static void Remove(string name) => Actions.Remove(name);
         public static IEnumerable<T> GetActions<T>() where T : ScheduledAction => Actions.Values.OfType<T>();
     }
