@@ -13,7 +13,7 @@ namespace System.Windows
     {
         internal static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
 
-        // The XAML of /MainPage.xaml, /MainPage.xaml?id=2 or /CalendrUi;component/MainPage.xaml.
+        // The XAML of /MainPage.xaml, /MainPage.xaml?id=2 or /Calendr.Ui;component/MainPage.xaml.
         internal static XElement Read(Assembly assembly, Uri uri)
         {
             var stream = assembly.GetManifestResourceStream(Regex.Replace(uri.OriginalString, @"^/([^;/]*;component/)?|\?.*$", ""));
