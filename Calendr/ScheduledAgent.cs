@@ -20,7 +20,7 @@ namespace Calendr
                 _classInitialized = true;
                 Deployment.Current.Dispatcher.BeginInvoke(delegate
                 {
-                    Application.Current.UnhandledException += new EventHandler<ApplicationUnhandledExceptionEventArgs>(ScheduledAgent_UnhandledException);
+                    Application.Current.UnhandledException += ScheduledAgent_UnhandledException;
                 });
             }
             _updater = new TileUpdater();

@@ -42,7 +42,7 @@ namespace Calendr
 
         public TileUpdater()
         {
-            _appointments.SearchCompleted += new EventHandler<AppointmentsSearchEventArgs>(appointments_SearchComplete);
+            _appointments.SearchCompleted += appointments_SearchComplete;
         }
 
         public void Update(Action callback)
