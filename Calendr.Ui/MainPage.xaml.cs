@@ -214,11 +214,7 @@ namespace Calendr.Ui
                 IsolatedStorageSettings.ApplicationSettings.Add("fontSize", (int)FontSize.Value);
                 IsolatedStorageSettings.ApplicationSettings.Save();
 
-                var tileUpdater = new TileUpdater();
-                tileUpdater.Update(() =>
-                {
-                    return;
-                });
+                new TileUpdater().Update(() => { });
             }
         }
 
